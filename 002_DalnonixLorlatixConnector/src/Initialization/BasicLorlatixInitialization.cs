@@ -5,7 +5,7 @@ using Dalnonix.Lorlatix.Client.Utils;
 using Dalnonix.Lorlatix.Connector.Contracts;
 using Dalnonix.Lorlatix.Connector.Core;
 using Dalnonix.Lorlatix.Connector.Pipes;
-using Dalnonix.Lorlatix.Connector.Recommendations;
+using Dalnonix.Lorlatix.Connector.Configuration;
 using Dalnonix.Lorlatix.Connector.Utils;
 using StructureMap;
 
@@ -32,7 +32,6 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
             services.AddScoped<ItemClient>();
             services.AddScoped<SearchClient>();
             services.AddScoped<RecommendationsClient>();
-            services.AddScoped<RecommendationWidgetClient>();
             services.AddScoped<LoginTrackingClient>();
             services.AddScoped<SitemapClient>();
             services.AddScoped<CatalogService>();

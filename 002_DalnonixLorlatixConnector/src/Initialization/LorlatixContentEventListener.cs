@@ -59,7 +59,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
             if (!(e.Content is PageData content)) return;
 
             var deleted = content.IsDeleted;
-            _indexingQueueClient.AddContentChangesToQueue(content.ContentLink, deleted ? ContentEventType.Delete : ContentEventType.Create);
+            _indexingQueueClient.AddContentChangesToQueue(content.ContentLink, deleted ? ContentEventType.Delete : ContentEventType.Move);
         }
 
         private void OnPublishingContent(object sender, ContentEventArgs e)
@@ -112,7 +112,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
                 {
                     _indexingQueueClient.AddEntryChangesToQueue(new List<EntryChange>()
                     {
-                        new EntryChange(ChangeType.Updated, e.ContentLink.ID, entryContent.CatalogId)
+                        new EntryChange(ChangeType.Update, e.ContentLink.ID, entryContent.CatalogId)
                     });
                 }
             }

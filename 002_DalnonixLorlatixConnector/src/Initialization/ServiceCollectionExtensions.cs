@@ -91,7 +91,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
                 // The variant step is added after EntriesIndexingPipe, so it comes last in
                 // registration order for both full and incremental runs; with any other strategy
                 // no variant step is registered at all.
-                if(variantIndexingStrategy == VariantIndexingStrategy.WithinParent)
+                if(variantIndexingStrategy == VariantIndexingStrategy.VariantAttributesRollUp)
                 {
                     config.For<IPipe<EntryIndexingCommand<T>>>().Add<ProductVariantsPropertiesPipe<T, V>>();
                     config.For<IPipe<EntryIncrementalIndexingCommand<T>>>().Add<ProductVariantsPropertiesPipe<T, V>>();
@@ -99,7 +99,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
 
                 // The two strategy branches exclude each other, so at most one kind of variant
                 // pipe is added per product type.
-                if(variantIndexingStrategy == VariantIndexingStrategy.AsIndividualChildren)
+                if(variantIndexingStrategy == VariantIndexingStrategy.VariantAsChildOfParent)
                 {
                     config.For<IPipe<EntryIndexingCommand<T>>>().Add<ProductVariantsChildrenPipe<T, V>>();
                     config.For<IPipe<EntryIncrementalIndexingCommand<T>>>().Add<ProductVariantsChildrenPipe<T, V>>();
@@ -138,7 +138,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
             // Variants are indexed through their parent product, bundle or package when either of
             // these strategies is set, so a separate variant pipeline is rejected at startup
             // instead of being silently registered alongside them.
-            if (variantIndexingStrategy == VariantIndexingStrategy.WithinParent || variantIndexingStrategy == VariantIndexingStrategy.AsIndividualChildren)
+            if (variantIndexingStrategy == VariantIndexingStrategy.VariantAttributesRollUp || variantIndexingStrategy == VariantIndexingStrategy.VariantAsChildOfParent)
             {
                 throw new NotSupportedException("Lorlatix Variant Indexing is not available for " +
                                                 $"'{variantIndexingStrategy}' indexing strategy");
@@ -228,13 +228,13 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
                 config.For<IPipe<EntryDeletionCommand>>().ClearAll();
                 config.For<IPipe<EntryDeletionCommand>>().Add<EntriesDeletionPipe>();
 
-                if (variantIndexingStrategy == VariantIndexingStrategy.WithinParent)
+                if (variantIndexingStrategy == VariantIndexingStrategy.VariantAttributesRollUp)
                 {
                     config.For<IPipe<EntryIndexingCommand<T>>>().Add<BundleVariantsPropertiesPipe<T, V>>();
                     config.For<IPipe<EntryIncrementalIndexingCommand<T>>>().Add<BundleVariantsPropertiesPipe<T, V>>();
                 }
 
-                if (variantIndexingStrategy == VariantIndexingStrategy.AsIndividualChildren)
+                if (variantIndexingStrategy == VariantIndexingStrategy.VariantAsChildOfParent)
                 {
                     config.For<IPipe<EntryIndexingCommand<T>>>().Add<BundleVariantsChildrenPipe<T, V>>();
                     config.For<IPipe<EntryIncrementalIndexingCommand<T>>>().Add<BundleVariantsChildrenPipe<T, V>>();
@@ -309,13 +309,13 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
 
                 // Runs after the price and stock branches, so the variant step follows them in
                 // registration order.
-                if (variantIndexingStrategy == VariantIndexingStrategy.WithinParent)
+                if (variantIndexingStrategy == VariantIndexingStrategy.VariantAttributesRollUp)
                 {
                     config.For<IPipe<EntryIndexingCommand<T>>>().Add<PackageVariantsPropertiesPipe<T, V>>();
                     config.For<IPipe<EntryIncrementalIndexingCommand<T>>>().Add<PackageVariantsPropertiesPipe<T, V>>();
                 }
 
-                if (variantIndexingStrategy == VariantIndexingStrategy.AsIndividualChildren)
+                if (variantIndexingStrategy == VariantIndexingStrategy.VariantAsChildOfParent)
                 {
                     config.For<IPipe<EntryIndexingCommand<T>>>().Add<PackageVariantsChildrenPipe<T, V>>();
                     config.For<IPipe<EntryIncrementalIndexingCommand<T>>>().Add<PackageVariantsChildrenPipe<T, V>>();

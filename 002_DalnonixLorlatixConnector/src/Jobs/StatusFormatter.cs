@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 
@@ -44,7 +45,7 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
         {
             // Prints hours, minutes, seconds and milliseconds; days are dropped, so 25 hours shows
             // as 01:00:00:000.
-            return $"{new TimeSpan(ticks):hh\\:mm\\:ss\\:fff}";
+            return $"{TimeSpan.FromSeconds((double)ticks / Stopwatch.Frequency):hh\\:mm\\:ss\\:fff}";
         }
 
         public static string FormatLanguageIndexingStart(CultureInfo culture)
