@@ -74,7 +74,7 @@ namespace EPiServer.ServiceLocation
 
     /// <summary>
     /// Registrations in the StructureMap container: singleton = one per container; scoped = StructureMap's default
-    /// (one per resolve at the root, one per nested container, i.e. per job run); transient = a new one every time.
+    /// (one per resolve, shared by everything that resolve builds); transient = a new one every time.
     /// The last registration of a service is the one resolved; all of them are resolved as a list or array.
     /// </summary>
     public class ServiceConfigurationProvider

@@ -31,7 +31,8 @@ namespace EPiServer.Scheduler
         protected void OnStatusChanged(string statusMessage) => Console.WriteLine($"[{GetType().Name}] {statusMessage}");
     }
 
-    /// <summary>Runs jobs by type, each run resolved in its own nested container (so scoped services are shared within one run).</summary>
+    /// <summary>Runs jobs by type, each resolved from the root container (a nested one would hand the same handler and pipe
+    /// objects to every chain a job builds).</summary>
     public class ScheduledJobRunner(IContainer container)
     {
         private readonly ConcurrentDictionary<Type, ScheduledJobBase> _running = new();
@@ -45,8 +46,7 @@ namespace EPiServer.Scheduler
         /// <summary>Runs Execute and returns its message; a job already running is not started twice.</summary>
         public string Run(Type jobType)
         {
-            using var scope = container.GetNestedContainer();
-            var job = (ScheduledJobBase)scope.GetInstance(jobType);
+            var job = (ScheduledJobBase)container.GetInstance(jobType);
             if (!_running.TryAdd(jobType, job)) return $"{jobType.Name} is already running.";
             try
             {

@@ -20,7 +20,7 @@ namespace Dalnonix.Lorlatix.Connector.Core
             foreach (var order in orders)
             {
                 var total = order.LineItems.Sum(x => x.Quantity * x.PlacedPrice);
-                ordersFile.Append(Line(order.OrderGroupId, order.CustomerId, order.Created.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss"), order.Currency, total));
+                ordersFile.Append(Line(order.OrderGroupId, order.CustomerId, order.Created.ToUniversalTime().ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture), order.Currency, total));
                 foreach (var lineItem in order.LineItems)
                 {
                     itemsFile.Append(Line(order.OrderGroupId, lineItem.Code, lineItem.Quantity, lineItem.PlacedPrice));

@@ -108,7 +108,7 @@ public class ConnectorRulesTests : IDisposable
         Assert.Equal(("key-en", 2, VariantIndexingStrategy.SeparateDocuments), (defaults.ApiKey, defaults.ContentReadPageSize, defaults.VariantIndexingStrategy));
 
         var swedish = provider.GetSettings(new CultureInfo("sv-se"));
-        Assert.Equal(("key-sv", "track-sv", "test", VariantIndexingStrategy.VariantAttributesRollUp),
+        Assert.Equal(("key-sv", "track-sv", "test", VariantIndexingStrategy.SeparateDocuments),
             (swedish.ApiKey, swedish.TrackingKey, swedish.IndexSuffix, swedish.VariantIndexingStrategy));
         Assert.Equal("key-en", provider.GetSettings(new CultureInfo("en-us")).ApiKey);
         Assert.Equal(["en-us", "sv-se"], provider.GetAllEngineLanguages());
