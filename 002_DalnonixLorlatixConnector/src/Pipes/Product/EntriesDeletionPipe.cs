@@ -1,72 +1,32 @@
-using System.Linq;
 using Dalnonix.Lorlatix.Client;
-using Dalnonix.Lorlatix.Client.Models.Requests;
 using Dalnonix.Lorlatix.Connector.Contracts;
-using Dalnonix.Lorlatix.Connector.Core.Extensions;
-using Dalnonix.Lorlatix.Connector.Jobs;
+using Dalnonix.Lorlatix.Connector.Pipes.Page;
+using Dalnonix.Lorlatix.Connector.Pipes.Page.Commands;
 using Dalnonix.Lorlatix.Connector.Pipes.Product.Commands;
 
 namespace Dalnonix.Lorlatix.Connector.Pipes.Product
 {
     /// <summary>
-    /// Deletes catalog entries from the index in batches and keeps a running count in a single report
-    /// entry.
+    /// Deletes queued catalog entries from the index. Items are deleted by their Lorlatix id whatever
+    /// the content, so the page deletion pipe does the work: batches, and one running count in the
+    /// report.
     /// </summary>
     public class EntriesDeletionPipe : IPipe<EntryDeletionCommand>
     {
-        private readonly ItemClient _client;
+        private readonly PagesDeletionPipe _itemsDeletion;
 
         public int Order => 500;
 
         public string Name => "Delete Items (Entries)";
 
-        private IndexingReport PipeReport { get; }
-
-        private bool WasReportAdded { get; set; }
-
-        private int ProductsDeletedCount { get; set; }
-
         public EntriesDeletionPipe(ItemClient client)
         {
-            _client = client;
-            PipeReport = new IndexingReport("Items deleted: 0");
+            _itemsDeletion = new PagesDeletionPipe(client);
         }
 
         public void Execute(EntryDeletionCommand command)
         {
-            var context = command.Context;
-
-            // The report entry is added to the context once; later calls only update its message,
-            // so the count accumulates across commands.
-            if (!WasReportAdded)
-            {
-                WasReportAdded = true;
-                context.AddDetailsToReport(PipeReport);
-            }
-
-            var batchesCounter = 0;
-            var apiLimit = context.Settings.ItemIndexingApiLimit;
-            var totalCount = command.QueueItems.Count;
-
-            // Batches of apiLimit ids; with limit 100 and 250 items this sends 100, 100 and 50. An
-            // empty queue sends no request.
-            while (apiLimit * batchesCounter < totalCount)
-            {
-                var ids = command.QueueItems
-                    .Skip(batchesCounter * apiLimit).Take(apiLimit)
-                    .Select(x => x.ItemReference.GetLorlatixID());
-
-                _client.DeleteItems(new DeleteItemsRequest
-                {
-                    IndexName = command.Context.IndexName,
-                    Ids = ids
-                }, context.Settings);
-                batchesCounter++;
-            }
-
-            // Counts every queued item, not what the service confirms it deleted.
-            ProductsDeletedCount += totalCount;
-            PipeReport.Message = $"Items deleted: {ProductsDeletedCount}";
+            _itemsDeletion.Execute(new PageDeletionCommand(command.Context) { QueueItems = command.QueueItems });
         }
     }
 }
