@@ -1,6 +1,7 @@
 // Stands in for the hosted search/recommendations/tracking service: every endpoint the client
 // library calls, answered from what was sent and kept in memory per engine.
 using System.IO.Compression;
+using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -245,15 +246,25 @@ public static class ServiceApp
         };
     }
 
-    /// <summary>Items whose text holds every word of the keyword, with their score, best first.</summary>
+    /// <summary>Fields that only key or type an item: ids and type markers, not words to search.</summary>
+    static readonly HashSet<string> KeyFields = new(StringComparer.OrdinalIgnoreCase)
+        { "Id", "It", "ContentLink", "ParentLink", "CatalogId", "SiteId", "ItemType", "Category" };
+
+    static string[] Words(string text) => Regex.Split(text ?? "", @"[^\p{L}\p{N}]+").Where(w => w.Length > 0).ToArray();
+
+    /// <summary>Whether a word of the text starts with the keyword word, ignoring case.</summary>
+    static bool HasWord(string text, string word) => Words(text).Any(t => t.StartsWith(word, StringComparison.OrdinalIgnoreCase));
+
+    /// <summary>Items whose text has a word starting with each word of the keyword, with their score, best first.</summary>
     static List<(JObject Item, int Score, string Fragment)> Match(Index idx, string keyword)
     {
-        var words = (keyword ?? "").Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        var words = Words(keyword);
         return idx.Items.Values.Select(item =>
         {
-            var texts = item.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.String).Select(v => (string)v).ToList();
-            var hits = words.Select(w => texts.Count(t => t.Contains(w, StringComparison.OrdinalIgnoreCase))).ToList();
-            var fragment = words.Length == 0 ? null : texts.FirstOrDefault(t => t.Contains(words[0], StringComparison.OrdinalIgnoreCase));
+            var texts = item.Descendants().OfType<JValue>().Where(v => v.Type == JTokenType.String
+                && !KeyFields.Contains(v.Ancestors().OfType<JProperty>().First().Name)).Select(v => (string)v).ToList();
+            var hits = words.Select(w => texts.Count(t => HasWord(t, w))).ToList();
+            var fragment = words.Length == 0 ? null : texts.FirstOrDefault(t => HasWord(t, words[0]));
             return (item, Score: hits.Contains(0) ? -1 : hits.Sum(), fragment);
         }).Where(m => m.Score >= 0).OrderByDescending(m => m.Score).ToList();
     }
