@@ -125,14 +125,12 @@ namespace EPiServer.Commerce.Catalog.Linking
         /// The primary node-entry relations of the given children (listed, not stored), then the stored relations that
         /// pass the filter and are not one of those primary ones.
         /// </summary>
-        private List<T> Listed<T>(Func<IEnumerable<IContent>> children, Func<Relation, bool> stored) where T : Relation
+        private List<T> Listed<T>(IEnumerable<IContent> children, Func<Relation, bool> stored) where T : Relation
         {
             lock (contents.Gate)
             {
-                var primary = typeof(T).IsAssignableFrom(typeof(NodeEntryRelation))
-                    ? children().OfType<EntryContentBase>().Where(e => contents.Find(e.ParentLink) is NodeContent)
-                        .Select(e => new NodeEntryRelation { Parent = e.ParentLink, Child = e.ContentLink, IsPrimary = true }).ToList()
-                    : [];
+                var primary = children.OfType<EntryContentBase>().Where(e => contents.Find(e.ParentLink) is NodeContent)
+                    .Select(e => new NodeEntryRelation { Parent = e.ParentLink, Child = e.ContentLink, IsPrimary = true }).ToList();
                 var keys = primary.Select(p => (p.Parent, p.Child)).ToHashSet();
                 return primary.Concat<Relation>(contents.Relations.Where(r => stored(r) && !(r is NodeEntryRelation && keys.Contains((r.Parent, r.Child)))))
                     .OfType<T>().ToList();
@@ -142,10 +140,10 @@ namespace EPiServer.Commerce.Catalog.Linking
         private static bool Same(Relation a, Relation b) => a.GetType() == b.GetType() && a.Parent == b.Parent && a.Child == b.Child;
 
         public IEnumerable<T> GetParents<T>(ContentReference childLink) where T : Relation =>
-            Listed<T>(() => [contents.Find(childLink)], r => r.Child.CompareToIgnoreWorkID(childLink));
+            Listed<T>([contents.Find(childLink)], r => r.Child.CompareToIgnoreWorkID(childLink));
 
         public IEnumerable<T> GetChildren<T>(ContentReference parentLink) where T : Relation =>
-            Listed<T>(() => contents.Find(parentLink) is NodeContent ? contents.All().Where(c => parentLink.CompareToIgnoreWorkID(c.ParentLink)) : [],
+            Listed<T>(contents.Find(parentLink) is NodeContent ? contents.All().Where(c => parentLink.CompareToIgnoreWorkID(c.ParentLink)) : [],
                 r => r.Parent.CompareToIgnoreWorkID(parentLink));
 
         public void UpdateRelations(IEnumerable<Relation> relations) => Change(relations, ChangeType.Update);
