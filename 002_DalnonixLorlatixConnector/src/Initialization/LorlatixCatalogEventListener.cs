@@ -63,10 +63,10 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
                 _indexingQueueClient.AddEntryChangesToQueue(entryRelationChanges);
                 foreach (var nodeChange in args.NodeRelationChanges)
                 {
-                    // Converts the catalog node id into a content reference; the node change is
-                    // then queued as a cascading event so the node's descendants are refreshed as
+                    // Converts the changed (child) node's id into a content reference; the node change
+                    // is then queued as a cascading event so the node's descendants are refreshed as
                     // well.
-                    var reference = _referenceConverter.GetContentLink(nodeChange.CatalogId, CatalogContentType.CatalogNode, 0);
+                    var reference = _referenceConverter.GetContentLink(nodeChange.ChildNodeId, CatalogContentType.CatalogNode, 0);
 
                     _indexingQueueClient.AddNodeCascadingEventToQueue(reference);
                 }

@@ -33,9 +33,9 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
                 config.For<IPipe<CategoryIncrementalIndexingCommand<T>>>().Add<CategoriesTransformerPipe<T>>();
                 config.For<IPipe<CategoryIncrementalIndexingCommand<T>>>().Add<CategoriesRootPipe<T>>();
                 config.For<IPipe<CategoryIncrementalIndexingCommand<T>>>().Add<CategoriesIndexingPipe<T>>();
-                // The category deletion pipeline is not cleared first, so each call to this method
-                // adds another reader and deletion pipe to the shared CategoryDeletionCommand
-                // list.
+                // All category types share one non-generic CategoryDeletionCommand pipeline, so it
+                // is cleared first and holds one reader and one deletion pipe however often this runs.
+                config.For<IPipe<CategoryDeletionCommand>>().ClearAll();
                 config.For<IPipe<CategoryDeletionCommand>>().Add<CategoriesDeletionReaderPipe>();
                 config.For<IPipe<CategoryDeletionCommand>>().Add<CategoriesDeletionPipe>();
             });

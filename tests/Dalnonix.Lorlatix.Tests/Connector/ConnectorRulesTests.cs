@@ -9,6 +9,7 @@ using Dalnonix.Lorlatix.Connector.Core.Extensions;
 using Dalnonix.Lorlatix.Connector.Initialization;
 using Dalnonix.Lorlatix.Connector.Jobs;
 using Dalnonix.Lorlatix.Connector.Pipes;
+using Dalnonix.Lorlatix.Connector.Pipes.Category.Commands;
 using Dalnonix.Lorlatix.Connector.Pipes.Product;
 using Dalnonix.Lorlatix.Connector.Pipes.Product.Commands;
 using Dalnonix.Lorlatix.Connector.Utils;
@@ -43,7 +44,7 @@ public class ConnectorRulesTests : IDisposable
     private sealed class StrategySettings(VariantIndexingStrategy strategy) : ILorlatixSettingsProvider
     {
         public LorlatixSettings GetSettings(CultureInfo culture = null) =>
-            new() { VariantIndexingStrategy = strategy, EnablePriceIndexing = true, EnableInventoryIndexing = true };
+            new() { VariantIndexingStrategy = strategy, EnablePriceIndexing = true, EnableInventoryIndexing = true, DbConnectionStringName = "EPiServerDB" };
 
         public List<string> GetAllEngineLanguages() => ["en-us"];
     }
@@ -83,9 +84,11 @@ public class ConnectorRulesTests : IDisposable
     }
 
     [Fact]
-    public void PipesAreMonitoredAndOneEntryDeletionPipeStays()
+    public void PipesAreMonitoredAndSharedDeletionPipelinesHoldEachPipeOnce()
     {
         var container = Configured(VariantIndexingStrategy.SeparateDocuments)
+            .AddLorlatixCategoryIndexing<NodeContent>()
+            .AddLorlatixCategoryIndexing<NodeContent>()
             .AddLorlatixProductIndexing<ProductContent, VariationContent>()
             .AddLorlatixVariantIndexing<VariationContent>()
             .AddLorlatixBundleIndexing<BundleContent, VariationContent>()
@@ -97,6 +100,7 @@ public class ConnectorRulesTests : IDisposable
 
         var deletion = Assert.Single(container.GetAllInstances<IPipe<EntryDeletionCommand>>());
         Assert.Equal("Delete Items (Entries)", deletion.Name);
+        Assert.Equal(["Read Categories", "Delete Hierarchy"], RunOrder<CategoryDeletionCommand>(container));
     }
 
     [Fact]

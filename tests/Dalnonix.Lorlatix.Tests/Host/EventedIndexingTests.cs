@@ -134,8 +134,8 @@ public class EventedIndexingTests
             Row("product", "index", product), Row("variant", "index", v1), Row("variant", "index", v2), Row("variant", "index", v3));
         Expect(() => relations.RemoveRelations([new BundleEntry { Parent = bundle, Child = v1 }]),
             Row("variant", "index", v1), Row("product", "index", product), Row("package", "index", package));
-        // A node linked under another node queues a cascade from the link made of the change's CatalogId (the child's catalog).
-        Expect(() => relations.UpdateRelations([new NodeRelation { Parent = second, Child = third }]), Row("hierarchycascade", "index", catalog));
+        // A node linked under another node queues a cascade from the moved (child) node.
+        Expect(() => relations.UpdateRelations([new NodeRelation { Parent = second, Child = third }]), Row("hierarchycascade", "index", third));
     }
 
     [Fact]

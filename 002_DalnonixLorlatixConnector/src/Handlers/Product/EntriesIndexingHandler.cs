@@ -80,8 +80,6 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Product
                     // progress message.
                     processed += batchSize;
                     context.ProgressWatcher.UpdateMessage($"{Name} - processed entries: {processed}");
-                    // Restarted only after a full page, so the time of the last partial page is
-                    // not timed from a fresh start.
                     watch.Restart();
                 }
             }
@@ -89,8 +87,9 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Product
             if (entriesToProcess.Any())
             {
                 // Sends the last partial page; if no entries were found, the pipes are not run at
-                // all.
+                // all. The watch is restarted so the next catalog's reading is timed afresh.
                 timeTicks = ProcessBatch(command, entriesToProcess, watch, timeTicks);
+                watch.Restart();
             }
 
             return timeTicks;
