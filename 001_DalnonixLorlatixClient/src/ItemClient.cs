@@ -32,17 +32,17 @@ namespace Dalnonix.Lorlatix.Client
             return response.Data;
         }
 
-        /// <summary>
-        /// The response is discarded, so failures here never throw, unlike every other call in
-        /// these clients.
-        /// </summary>
         public void DeleteItems(DeleteItemsRequest request, LorlatixSettings settings) 
         {
             var client = GetClient(settings, DeleteItemsEndpoint);
             var restRequest = GetRequest(request, settings);
         
             // act
-            client.Execute(restRequest);
+            var response = client.Execute(restRequest);
+            if (!response.IsSuccessful)
+            {
+                throw new LorlatixException($"`Delete Items` API call failed with the following message {response.Content}");
+            }
         }
     }
 }

@@ -52,8 +52,9 @@ namespace Dalnonix.Lorlatix.Client
         {
             var restRequest = new RestRequest(Method.GET);
             restRequest.AddHeader("Accept", "application/x-zip-compressed");
-            // Compressed transfer encodings are requested on top of the zip archive itself.
-            restRequest.AddHeader("Accept-Encoding", "gzip, deflate, br");
+            // Compressed transfer encodings are requested on top of the zip archive itself; only
+            // those the client decodes (gzip and deflate) are offered.
+            restRequest.AddHeader("Accept-Encoding", "gzip, deflate");
 
             return restRequest;
         }

@@ -47,15 +47,13 @@ public class ClientRulesTests(ServiceFixture service) : IClassFixture<ServiceFix
             (() => new IndexClient().CreateIndex(new CreateIndexRequest { Suffix = "-x" }, wrongKey), "X-LorlaTix-ApiKey"),
             (() => new IndexClient().SetCurrentIndex(new LorlatixBaseRequest { IndexName = "no-such-index" }, settings), "'no-such-index' does not exist"),
             (() => new ItemClient().IndexItems(new ItemIndexRequest { IndexName = "no-such-index", Items = [] }, settings), "'no-such-index' does not exist"),
+            (() => new ItemClient().DeleteItems(new DeleteItemsRequest { IndexName = "no-such-index", Ids = ["1"] }, settings), "'no-such-index' does not exist"),
             (() => new HierarchyClient().HierarchyRebuild(new LorlatixBaseRequest { IndexName = "no-such-index" }, settings), "'no-such-index' does not exist"),
             (() => new SearchClient(new FixedProvider(wrongKey)).Search<LorlatixProductItem>(new SearchRequest()), "Unknown ClientGuid"),
             (() => new LoginTrackingClient(service.Provider).TrackLogin(new LoginTrackingRequest { VisitorId = "v" }), "needs UserId and VisitorId")
         };
         foreach (var (call, text) in cases)
             Assert.Contains(text, Assert.Throws<LorlatixException>(call).Message);
-
-        // DeleteItems alone discards the answer, so a failure does not throw.
-        new ItemClient().DeleteItems(new DeleteItemsRequest { IndexName = "no-such-index", Ids = ["1"] }, wrongKey);
     }
 
     [Fact]
