@@ -164,7 +164,7 @@ namespace EPiServer.Commerce.Catalog.Linking
             contents.CatalogEvents.RaiseRelationUpdated(this, new RelationEventArgs(
                 list.OfType<EntryRelation>().Select(r => new EntryRelationChange(type, r.Parent.ID, r.Child.ID)).ToList(),
                 list.OfType<NodeEntryRelation>().Select(r => new NodeEntryRelationChange(type, r.Child.ID, r.Parent.ID)).ToList(),
-                list.OfType<NodeRelation>().Select(r => new NodeRelationChange(type, r.Child.ID, r.Parent.ID, contents.FindCatalogId(r.Child))).ToList()));
+                list.OfType<NodeRelation>().Select(r => new NodeRelationChange(type, r.Child.ID, r.Parent.ID)).ToList()));
         }
     }
 }
@@ -204,8 +204,7 @@ namespace Mediachase.Commerce.Catalog.Events
     public record NodeChange(ChangeType ChangeType, int NodeId, int CatalogId);
     public record EntryRelationChange(ChangeType ChangeType, int ParentEntryId, int ChildEntryId);
     public record NodeEntryRelationChange(ChangeType ChangeType, int EntryId, int NodeId);
-    /// <summary>CatalogId is the catalog of the child node.</summary>
-    public record NodeRelationChange(ChangeType ChangeType, int ChildNodeId, int ParentNodeId, int CatalogId);
+    public record NodeRelationChange(ChangeType ChangeType, int ChildNodeId, int ParentNodeId);
 
     public class EntryEventArgs(IEnumerable<EntryChange> changes) : EventArgs
     {
