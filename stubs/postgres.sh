@@ -6,7 +6,7 @@
 set -euo pipefail
 cmd="${1:-}"; port="${2:-55432}"
 root="$(cd "$(dirname "$0")/.." && pwd)"
-schema="$root/002_DalnonixLorlatixConnector/sql/IndexingQueue.sql"
+schema="$root/Dalnonix.Lorlatix.Connector/sql/IndexingQueue.sql"
 cd / # the postgres user may not be able to enter the caller's folder
 [ "$cmd" = start ] || [ "$cmd" = stop ] || { echo "usage: $0 start|stop [port]" >&2; exit 2; }
 
