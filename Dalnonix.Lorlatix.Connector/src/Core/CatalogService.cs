@@ -88,7 +88,7 @@ public class CatalogService
 
         // Parents from NodeRelations of each ancestor are followed as well, not only the primary
         // tree path.
-        foreach (var nodeContent in parentNodes.ToList())
+        foreach (var nodeContent in parentNodes)
         {
             foreach (var nodeRelation in _relationRepository.GetParents<NodeRelation>(nodeContent.ContentLink).ToList())
             {

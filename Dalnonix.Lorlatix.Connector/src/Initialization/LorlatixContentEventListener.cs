@@ -58,8 +58,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
             //This is a Lorlatix Content refresh
             if (!(e.Content is PageData content)) return;
 
-            var deleted = content.IsDeleted;
-            _indexingQueueClient.AddContentChangesToQueue(content.ContentLink, deleted ? ContentEventType.Delete : ContentEventType.Move);
+            _indexingQueueClient.AddContentChangesToQueue(content.ContentLink, content.IsDeleted ? ContentEventType.Delete : ContentEventType.Move);
         }
 
         private void OnPublishingContent(object sender, ContentEventArgs e)

@@ -43,8 +43,7 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
                     var culture = new System.Globalization.CultureInfo(language);
                     SitemapFetchResult result = _sitemapFetchService.FetchSitemap(culture);
 
-                    var response_lang = FormatLanguageResponse(language, result);
-                    response.Append(response_lang);
+                    response.Append(FormatLanguageResponse(language, result));
                 }
                 catch (Exception e)
                 {

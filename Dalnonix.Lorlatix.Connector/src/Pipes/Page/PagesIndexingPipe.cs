@@ -117,7 +117,7 @@ namespace Dalnonix.Lorlatix.Connector.Pipes.Page
 
             // Log failed items
             var failedItems = response.Items
-                .Where(x => x.Status != PagesIndexingPipe<T>.SuccessStatus && x.Status != PagesIndexingPipe<T>.WarningStatus);
+                .Where(x => x.Status != SuccessStatus && x.Status != WarningStatus);
             foreach (var item in failedItems)
             {
                 _logger.Error($"Failed to index item {item.Item} with the following message: `{item.Message}`");
@@ -132,14 +132,14 @@ namespace Dalnonix.Lorlatix.Connector.Pipes.Page
 
             // Update ignored fields
             var ignoredFieldsFromItems = response.Items
-                .Where(x => x.Status == PagesIndexingPipe<T>.WarningStatus)
+                .Where(x => x.Status == WarningStatus)
                 .SelectMany(x => x.IgnoredFields?.Fields.Keys ?? Enumerable.Empty<string>())
                 .Distinct()
                 .ToList();
             IgnoredFields.AddRange(ignoredFieldsFromItems);
 
             var ignoredFieldsFromChildItems = response.Items
-                .Where(x => x.Status == PagesIndexingPipe<T>.WarningStatus)
+                .Where(x => x.Status == WarningStatus)
                 .SelectMany(x => x.IgnoredChildItems.SelectMany(y => y.Fields.Keys))
                 .Distinct()
                 .ToList();
