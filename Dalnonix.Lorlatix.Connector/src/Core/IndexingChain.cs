@@ -32,16 +32,16 @@ namespace Dalnonix.Lorlatix.Connector.Core
                 return this;
             }
 
-            var tmp = IndexingHandler;
+            var lastHandler = IndexingHandler;
 
             // The walk stops at the NullIndexingHandler terminator, so a handler must start with
             // one as its NextHandler or this loop fails.
-            while (!(tmp.NextHandler is NullIndexingHandler))
+            while (!(lastHandler.NextHandler is NullIndexingHandler))
             {
-                tmp = tmp.NextHandler;
+                lastHandler = lastHandler.NextHandler;
             }
 
-            tmp.NextHandler = _container.GetInstance<TType>();
+            lastHandler.NextHandler = _container.GetInstance<TType>();
 
             return this;
         }

@@ -12,7 +12,7 @@ namespace Dalnonix.Lorlatix.Connector.Core
         /// <summary>
         /// Milliseconds between reports, here 1.8 s.
         /// </summary>
-        private const int Frequency = 1800;
+        private const int ReportInterval = 1800;
 
         private Action<string> Action { get; }
 
@@ -62,7 +62,7 @@ namespace Dalnonix.Lorlatix.Connector.Core
                     Action.Invoke(LastMessageReceived);
                 }
 
-                Thread.Sleep(Frequency);
+                Thread.Sleep(ReportInterval);
             } while (ShouldRun);
         }
     }

@@ -35,14 +35,14 @@ namespace Dalnonix.Lorlatix.Connector.Core
         /// Each call saves once, so all items from a batch are written together. Change types other
         /// than Update and Delete are ignored.
         /// </summary>
-        public virtual void AddEntryChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.EntryChange> argsChanges)
+        public virtual void AddEntryChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.EntryChange> changes)
         {
             if (!_settingsProvider.GetSettings().EventedIndexingEnabled)
             {
                 return;
             }
 
-            foreach (var change in argsChanges)
+            foreach (var change in changes)
             {
                 var contentLink = _referenceConverter.GetContentLink(change.EntryId, CatalogContentType.CatalogEntry);
 
@@ -62,14 +62,14 @@ namespace Dalnonix.Lorlatix.Connector.Core
             _dbContext.SaveChanges();
         }
 
-        public virtual void AddEntryChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.EntryRelationChange> argsChanges)
+        public virtual void AddEntryChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.EntryRelationChange> changes)
         {
             if (!_settingsProvider.GetSettings().EventedIndexingEnabled)
             {
                 return;
             }
 
-            foreach (var change in argsChanges)
+            foreach (var change in changes)
             {
                 var contentLink = _referenceConverter.GetContentLink(change.ChildEntryId, CatalogContentType.CatalogEntry);
                 ProcessEntry(contentLink);
@@ -78,14 +78,14 @@ namespace Dalnonix.Lorlatix.Connector.Core
             _dbContext.SaveChanges();
         }
 
-        public virtual void AddEntryChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.NodeEntryRelationChange> argsChanges)
+        public virtual void AddEntryChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.NodeEntryRelationChange> changes)
         {
             if (!_settingsProvider.GetSettings().EventedIndexingEnabled)
             {
                 return;
             }
 
-            foreach (var change in argsChanges)
+            foreach (var change in changes)
             {
                 var contentLink = _referenceConverter.GetContentLink(change.EntryId, CatalogContentType.CatalogEntry);
                 ProcessEntry(contentLink);
@@ -147,9 +147,9 @@ namespace Dalnonix.Lorlatix.Connector.Core
             _dbContext.QueueItems.Add(new IndexingQueueItem { Action = "index", EventType = "product", ItemReference = productContent.ContentLink });
 
             // update each variation
-            var variationContents = productContent.GetVariants();
+            var variationLinks = productContent.GetVariants();
 
-            foreach (var variationLink in variationContents)
+            foreach (var variationLink in variationLinks)
             {
                 _dbContext.QueueItems.Add(new IndexingQueueItem { Action = "index", EventType = "variant", ItemReference = variationLink });
             }
@@ -198,7 +198,7 @@ namespace Dalnonix.Lorlatix.Connector.Core
 
             foreach (var bundleEntry in bundleEntries)
             {
-                if (_contentRepository.TryGet<VariationContent>(bundleEntry, out var variationContent))
+                if (_contentRepository.TryGet<VariationContent>(bundleEntry, out _))
                 {
                     _dbContext.QueueItems.Add(new IndexingQueueItem { Action = "index", EventType = "variant", ItemReference = bundleEntry });
                 }
@@ -223,14 +223,14 @@ namespace Dalnonix.Lorlatix.Connector.Core
         /// ChangeType None is skipped. Update maps to "index", and every other type maps to
         /// "delete".
         /// </summary>
-        public virtual void AddNodeChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.NodeChange> argsChanges)
+        public virtual void AddNodeChangesToQueue(IEnumerable<Mediachase.Commerce.Catalog.Events.NodeChange> changes)
         {
             if (!_settingsProvider.GetSettings().EventedIndexingEnabled)
             {
                 return;
             }
 
-            foreach (var change in argsChanges)
+            foreach (var change in changes)
             {
                 if (change.ChangeType == Mediachase.Commerce.Catalog.Events.ChangeType.None)
                 {

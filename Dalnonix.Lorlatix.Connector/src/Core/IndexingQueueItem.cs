@@ -43,10 +43,10 @@ namespace Dalnonix.Lorlatix.Connector.Core
             {
                 // The version is stripped so the queue always points at the content, not at one
                 // version of it. A null value throws here.
-                ContentReference wouldrWithoutVersion = value.ToReferenceWithoutVersion();
+                ContentReference referenceWithoutVersion = value.ToReferenceWithoutVersion();
 
-                _itemReference = wouldrWithoutVersion;
-                Item = wouldrWithoutVersion.ToString();
+                _itemReference = referenceWithoutVersion;
+                Item = referenceWithoutVersion.ToString();
             }
         }
 

@@ -56,11 +56,11 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
                 // Node-entry relation changes can repeat an entry with the same change type; only
                 // the first of each (EntryId, ChangeType) pair is queued. For example, one entry
                 // linked to three nodes in one update is queued once.
-                var entryRelationChanges = args.NodeEntryRelationChanges
+                var nodeEntryRelationChanges = args.NodeEntryRelationChanges
                     .GroupBy(x => new { x.EntryId, x.ChangeType })
                     .Select(x => x.First());
 
-                _indexingQueueClient.AddEntryChangesToQueue(entryRelationChanges);
+                _indexingQueueClient.AddEntryChangesToQueue(nodeEntryRelationChanges);
                 foreach (var nodeChange in args.NodeRelationChanges)
                 {
                     // Converts the changed (child) node's id into a content reference; the node change

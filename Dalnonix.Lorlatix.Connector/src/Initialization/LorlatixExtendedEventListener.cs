@@ -16,17 +16,17 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
     [ModuleDependency(typeof(BasicLorlatixInitialization))]
     public class LorlatixExtendedEventListener : IInitializableModule
     {
-        private ILorlatixSettingsProvider _lorlatixSettings;
+        private ILorlatixSettingsProvider _settingsProvider;
         private IIndexingQueueClient _indexingQueueClient;
         private CatalogKeyEventBroadcaster _broadcaster;
 
         public void Initialize(InitializationEngine context)
         {
-            _lorlatixSettings = context.Locate.Advanced.GetInstance<ILorlatixSettingsProvider>();
+            _settingsProvider = context.Locate.Advanced.GetInstance<ILorlatixSettingsProvider>();
             _indexingQueueClient = context.Locate.Advanced.GetInstance<IIndexingQueueClient>();
             _broadcaster = context.Locate.Advanced.GetInstance<CatalogKeyEventBroadcaster>();
 
-            var lorlatixSettings = _lorlatixSettings.GetSettings();
+            var lorlatixSettings = _settingsProvider.GetSettings();
             if (lorlatixSettings.EnablePriceIndexing)
             {
                 _broadcaster.PriceUpdated += OnPriceUpdated;
@@ -40,7 +40,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
 
         public void Uninitialize(InitializationEngine context)
         {
-            var lorlatixSettings = _lorlatixSettings.GetSettings();
+            var lorlatixSettings = _settingsProvider.GetSettings();
             if (lorlatixSettings.EnablePriceIndexing)
             {
                 _broadcaster.PriceUpdated -= OnPriceUpdated;

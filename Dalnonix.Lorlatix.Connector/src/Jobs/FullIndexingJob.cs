@@ -16,16 +16,16 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
     public class FullIndexingJob : ScheduledJobBase
     {
         private readonly IContainer _container;
-        private readonly ILorlatixSettingsProvider _lorlatixSettings;
+        private readonly ILorlatixSettingsProvider _settingsProvider;
         private readonly ILogger _logger = LogManager.GetLogger();
         private readonly QueueItemRepository _queueItemRepository;
 
         private bool HasStopped { get; set; }
 
-        public FullIndexingJob(IContainer container, ILorlatixSettingsProvider lorlatixSettings, QueueItemRepository queueItemRepository)
+        public FullIndexingJob(IContainer container, ILorlatixSettingsProvider settingsProvider, QueueItemRepository queueItemRepository)
         {
             _container = container;
-            _lorlatixSettings = lorlatixSettings;
+            _settingsProvider = settingsProvider;
             _queueItemRepository = queueItemRepository;
 
             IsStoppable = true;
@@ -38,16 +38,16 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
         public override string Execute()
         {
             var sb = new StringBuilder();
-            List<string> allLanguage = _lorlatixSettings.GetAllEngineLanguages();
+            List<string> allLanguages = _settingsProvider.GetAllEngineLanguages();
             var startTime = DateTime.UtcNow;
 
-            foreach (var language in allLanguage)
+            foreach (var language in allLanguages)
             {
                 // A new chain per language, so context values do not carry over between languages.
                 var chain = _container.GetInstance<IFullIndexingChain>();
                 var culture = new CultureInfo(language);
                 chain.Context.Language = culture;
-                chain.Context.Settings = _lorlatixSettings.GetSettings(culture);
+                chain.Context.Settings = _settingsProvider.GetSettings(culture);
                 chain.Context.StartTime = startTime;
 
                 sb.Append(StatusFormatter.FormatLanguageIndexingStart(culture));

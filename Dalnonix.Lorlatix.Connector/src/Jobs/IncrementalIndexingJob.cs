@@ -18,17 +18,17 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
     public class IncrementalIndexingJob : ScheduledJobBase
     {
         private readonly IScheduledJobRepository _scheduledJobRepository;
-        private readonly ILorlatixSettingsProvider _lorlatixSettings;
+        private readonly ILorlatixSettingsProvider _settingsProvider;
         private readonly ILogger _logger = LogManager.GetLogger();
         private readonly IContainer _container;
         private readonly QueueItemRepository _queueItemRepository;
 
         private bool HasStopped { get; set; }
 
-        public IncrementalIndexingJob(IScheduledJobRepository scheduledJobRepository, ILorlatixSettingsProvider lorlatixSettings, IContainer container, QueueItemRepository queueItemRepository)
+        public IncrementalIndexingJob(IScheduledJobRepository scheduledJobRepository, ILorlatixSettingsProvider settingsProvider, IContainer container, QueueItemRepository queueItemRepository)
         {
             _scheduledJobRepository = scheduledJobRepository;
-            _lorlatixSettings = lorlatixSettings;
+            _settingsProvider = settingsProvider;
             _container = container;
             _queueItemRepository = queueItemRepository;
 
@@ -46,7 +46,7 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
             }
 
             var sb = new StringBuilder();
-            var allLanguages = _lorlatixSettings.GetAllEngineLanguages();
+            var allLanguages = _settingsProvider.GetAllEngineLanguages();
             // Taken before any language runs; clearing by this time keeps changes queued during
             // the run for the next run.
             var startTime = DateTime.UtcNow;
@@ -58,7 +58,7 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
                 var chain = _container.GetInstance<IIncrementalIndexingChain>();
                 var culture = new CultureInfo(language);
                 chain.Context.Language = culture;
-                chain.Context.Settings = _lorlatixSettings.GetSettings(culture);
+                chain.Context.Settings = _settingsProvider.GetSettings(culture);
                 chain.Context.StartTime = startTime;
 
                 sb.Append(StatusFormatter.FormatLanguageIndexingStart(culture));

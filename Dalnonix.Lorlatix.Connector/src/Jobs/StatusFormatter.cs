@@ -27,15 +27,15 @@ namespace Dalnonix.Lorlatix.Connector.Jobs
         /// Recursive: every level adds three spaces; for example depth 2 gives six spaces before
         /// the message.
         /// </summary>
-        private static string AddDetails(IndexingReport report, int i)
+        private static string AddDetails(IndexingReport report, int depth)
         {
-            var result = string.Concat(Enumerable.Repeat("   ", i));
+            var result = string.Concat(Enumerable.Repeat("   ", depth));
             result += report.Message + "\n";
-            i += 1;
+            depth += 1;
 
             foreach (var indexingReport in report.Details)
             {
-                result += AddDetails(indexingReport, i);
+                result += AddDetails(indexingReport, depth);
             }
 
             return result;

@@ -15,7 +15,7 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Page
     /// </summary>
     public class PagesDeletionHandler : IndexingHandlerBase
     {
-        private readonly IndexingReport _readProductsReport;
+        private readonly IndexingReport _readPagesReport;
         private readonly IEnumerable<IPipe<PageDeletionCommand>> _pipeline;
         private readonly QueueItemRepository _queueItemRepository;
         public override string Name => "Pages Deletion";
@@ -32,7 +32,7 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Page
 
             _pipeline = pipeline;
             _queueItemRepository = queueItemRepository;
-            _readProductsReport = new IndexingReport("`Read pages` took ");
+            _readPagesReport = new IndexingReport("`Read pages` took ");
         }
 
         public override void Execute(IIndexingContext context)
@@ -40,13 +40,13 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Page
             var command = new PageDeletionCommand(context);
             // The report is registered before its message is complete; the timing is appended to
             // the same instance afterwards.
-            command.Context.AddDetailsToReport(_readProductsReport);
+            command.Context.AddDetailsToReport(_readPagesReport);
             var watch = new Stopwatch();
             watch.Start();
             var queueItems = _queueItemRepository.GetQueueItems("page", "delete", context.StartTime);
             watch.Stop();
             // Only the queue read is timed, not the pipes.
-            _readProductsReport.Message += StatusFormatter.FormatTicks(watch.ElapsedTicks);
+            _readPagesReport.Message += StatusFormatter.FormatTicks(watch.ElapsedTicks);
             command.QueueItems = queueItems;
 
             // Pipes run in ascending Order, so a pipe can rely on work done by lower-ordered ones

@@ -20,7 +20,7 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Page
     public class PagesIncrementalIndexingHandler<T> : IndexingHandlerBase
         where T : PageData
     {
-        private readonly IndexingReport _readProductsReport;
+        private readonly IndexingReport _readPagesReport;
         private readonly IEnumerable<IPipe<PageIncrementalIndexingCommand<T>>> _pipeline;
         private readonly IContentRepository _contentRepository;
         private readonly QueueItemRepository _queueItemRepository;
@@ -39,13 +39,13 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Page
             _pipeline = pipeline;
             _contentRepository = contentRepository;
             _queueItemRepository = queueItemRepository;
-            _readProductsReport = new IndexingReport("`Read pages` took ");
+            _readPagesReport = new IndexingReport("`Read pages` took ");
         }
 
         public override void Execute(IIndexingContext context)
         {
             var command = new PageIncrementalIndexingCommand<T>(context);
-            command.Context.AddDetailsToReport(_readProductsReport);
+            command.Context.AddDetailsToReport(_readPagesReport);
             var readPageSize = command.Context.Settings.ContentReadPageSize;
 
             var watch = new Stopwatch();
@@ -82,7 +82,7 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Page
             }
 
             // A stop request still reports the time of the batches that were read.
-            _readProductsReport.Message += StatusFormatter.FormatTicks(timeTicks);
+            _readPagesReport.Message += StatusFormatter.FormatTicks(timeTicks);
         }
     }
 }

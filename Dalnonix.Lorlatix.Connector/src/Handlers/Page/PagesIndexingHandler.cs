@@ -137,8 +137,8 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Page
             {
                 // Loads in slices of readPageSize, e.g. 25 references with size 10 gives slices at
                 // 0, 10 and 20.
-                var contentReferencess = references.Skip(start).Take(readPageSize);
-                var resultContent = _contentLoader.GetItems(contentReferencess, language)
+                var contentReferences = references.Skip(start).Take(readPageSize);
+                var resultContent = _contentLoader.GetItems(contentReferences, language)
                     .OfType<T>().Where(x => !x.IsDeleted);
                 foreach (var item in resultContent)
                 {

@@ -69,14 +69,14 @@ namespace Dalnonix.Lorlatix.Connector.Handlers.Product
                 var queueItemsSubset = queueItems.Skip(i * batchSize).Take(batchSize).ToList();
                 // Duplicate references within a page are loaded once, but the same reference in
                 // another page is loaded again.
-                var productIds = queueItemsSubset
+                var contentLinks = queueItemsSubset
                     .GroupBy(x => x.ItemReference)
                     .Select(x => x.Key)
                     .ToList();
 
                 // Content of a different type, or content that cannot be loaded, drops out here,
                 // so Entries can hold fewer items than QueueItems.
-                var entries = _contentRepository.GetItems(productIds, context.Language).OfType<T>().ToList();
+                var entries = _contentRepository.GetItems(contentLinks, context.Language).OfType<T>().ToList();
 
                 command.QueueItems = queueItemsSubset;
                 command.Entries = entries.Select(x => new ContentToIndex<T, LorlatixProductItem>(x)).ToList();

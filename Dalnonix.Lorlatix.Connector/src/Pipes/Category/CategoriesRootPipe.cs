@@ -62,14 +62,14 @@ namespace Dalnonix.Lorlatix.Connector.Pipes.Category
         {
             // Categories directly under the catalog carry the catalog's content ID as parent;
             // those are re-parented to the synthetic root.
-            var firstCategoryContentId = command.Context.Catalog.ContentLink.ID.ToString();
+            var catalogContentId = command.Context.Catalog.ContentLink.ID.ToString();
 
             // Also visits the inserted root, whose parent "0" never equals a content ID string, so
             // it stays unchanged.
             foreach (var item in command.Entries)
             {
                 //make the first content a child of our top level item - 'category' (with hierarchyId = 1)
-                if (item.OutputEntry.ParentHierarchyId == firstCategoryContentId)
+                if (item.OutputEntry.ParentHierarchyId == catalogContentId)
                 {
                     item.OutputEntry.ParentHierarchyId = "1";
                 }

@@ -24,7 +24,7 @@ namespace Dalnonix.Lorlatix.Connector.Pipes.Page
 
         private bool WasReportAdded { get; set; }
 
-        private int ProductsDeletedCount { get; set; }
+        private int ItemsDeletedCount { get; set; }
 
         public PagesDeletionPipe(ItemClient client)
         {
@@ -65,8 +65,8 @@ namespace Dalnonix.Lorlatix.Connector.Pipes.Page
             }
 
             // Counts every queued item, not what the service confirms it deleted.
-            ProductsDeletedCount += totalCount;
-            PipeReport.Message = $"Items deleted: {ProductsDeletedCount}";
+            ItemsDeletedCount += totalCount;
+            PipeReport.Message = $"Items deleted: {ItemsDeletedCount}";
         }
     }
 }

@@ -23,9 +23,9 @@ namespace Dalnonix.Lorlatix.Connector.Pipes.Product
 
         public void Execute(IEntryIndexingCommand<T> command)
         {
-            var entryIds = command.Entries.Select(x => new CatalogKey(x.InputEntry.Code));
+            var entryCodes = command.Entries.Select(x => new CatalogKey(x.InputEntry.Code));
             // Materialized once so the per-entry filter does not re-run the price query.
-            var prices = _priceService.GetCatalogEntryPrices(entryIds).ToList();
+            var prices = _priceService.GetCatalogEntryPrices(entryCodes).ToList();
             foreach (var entry in command.Entries)
             {
                 // A variant without prices gets no price attribute.
