@@ -197,7 +197,7 @@ namespace Mediachase.Commerce.Catalog
 
 namespace Mediachase.Commerce.Catalog.Events
 {
-    /// <summary>One name for an update: Update.</summary>
+    /// <summary>What a catalog change did.</summary>
     public enum ChangeType { None, Update, Delete }
 
     public record EntryChange(ChangeType ChangeType, int EntryId, int CatalogId);

@@ -29,7 +29,7 @@ namespace EntityFramework6.Npgsql
 
         private readonly NpgsqlCommand _cmd = new NpgsqlCommand();
         private readonly Dictionary<string, string> _alias = new Dictionary<string, string>();
-        private int _n;
+        private int _aliasCount;
 
         public static NpgsqlCommand Build(DbCommandTree tree)
         {
@@ -80,7 +80,7 @@ namespace EntityFramework6.Npgsql
                     default: peel = false; break;
                 }
             }
-            var alias = "t" + _n++;
+            var alias = "t" + _aliasCount++;
             var from = Source(e, alias);
             foreach (var v in vars) _alias[v] = alias;
             var sql = "SELECT " + (projection == null || projection is DbVariableReferenceExpression ? "*"
@@ -107,7 +107,7 @@ namespace EntityFramework6.Npgsql
 
         private string GroupBy(DbGroupByExpression g)
         {
-            var alias = "t" + _n++;
+            var alias = "t" + _aliasCount++;
             var from = Source(g.Input.Expression, alias);
             _alias[g.Input.VariableName] = _alias[g.Input.GroupVariableName] = alias;
             var keys = g.Keys.Select(Sql).ToList();

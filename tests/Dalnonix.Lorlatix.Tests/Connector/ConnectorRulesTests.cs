@@ -147,7 +147,7 @@ public class ConnectorRulesTests : IDisposable
     public void LorlatixIdIsOnePerContentAndKeepsPagesAndCatalogApart()
     {
         Assert.Equal(new ContentReference(12).GetLorlatixID(), new ContentReference(12, 4).GetLorlatixID());
-        Assert.NotEqual(new ContentReference(12).GetLorlatixID(), new ContentReference(12, "CatalogContent").GetLorlatixID());
+        Assert.NotEqual(new ContentReference(12).GetLorlatixID(), new ContentReference(12, CatalogContentBase.ContentProviderName).GetLorlatixID());
     }
 
     [Fact]

@@ -14,7 +14,7 @@ using Xunit;
 namespace Dalnonix.Lorlatix.Tests.Host;
 
 /// <summary>
-/// Job 14: changes made through the host's APIs reach the connector's listeners, which the initialization engine
+/// Changes made through the host's APIs reach the connector's listeners, which the initialization engine
 /// registered and started, and become rows in the PostgreSQL queue table.
 /// </summary>
 [Collection("Host")]

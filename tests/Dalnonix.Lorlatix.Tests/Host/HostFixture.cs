@@ -20,7 +20,7 @@ public sealed class HostCollection : ICollectionFixture<HostFixture>;
 /// loopback port (engines en-us and sv-se), the connector's environment settings pointed at it in the test config, then
 /// the initialization engine run over the connector's assembly (and any given here), so its modules register their
 /// services and its listeners subscribe. The queue table is the PostgreSQL one named by LORLATIX_DB.
-/// To start the host with a site's modules too, subclass it: <c>class SiteFixture() : HostFixture(typeof(SiteModule).Assembly)</c>.
+/// To start the host with a site's modules too, subclass it: <c>class SiteFixture() : HostFixture(typeof(SiteInitialization).Assembly)</c>.
 /// </summary>
 public class HostFixture : IAsyncLifetime
 {

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Dalnonix.Lorlatix.Tests.Site;
 
-/// <summary>Job 12: the full indexing job of the example site, run through the host's scheduler.</summary>
+/// <summary>The full indexing job of the example site, run through the host's scheduler.</summary>
 public class FullIndexingJobTests(SiteFixture site) : IClassFixture<SiteFixture>
 {
     internal const string PublishHome = """[{ "op": "publish", "item": { "type": "page", "id": 30, "name": "Home" } }]""";
@@ -95,7 +95,7 @@ public class FullIndexingJobTests(SiteFixture site) : IClassFixture<SiteFixture>
     }
 }
 
-/// <summary>Job 13: the incremental indexing job of the example site, after changes made through the host's APIs.</summary>
+/// <summary>The incremental indexing job of the example site, after changes made through the host's APIs.</summary>
 public class IncrementalIndexingJobTests(SiteFixture site) : IClassFixture<SiteFixture>
 {
     [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Dalnonix.Lorlatix.Tests.Site;
 
-/// <summary>Jobs 15 to 17 of the example site: order export and sitemap fetch into the host's media, and the admin menu.</summary>
+/// <summary>The example site's order export and sitemap fetch into the host's media, and its admin menu.</summary>
 public class SiteJobsTests(SiteFixture site) : IClassFixture<SiteFixture>
 {
     /// <summary>The file's lines with the column at the position (the date) left out.</summary>
