@@ -32,8 +32,7 @@ namespace Dalnonix.Lorlatix.Client
             restClient.UseSerializer<JsonNetSerializer>();
             var restRequest = BuildDownloadRestRequest();
 
-            var response = restClient.DownloadData(restRequest);
-            return response;
+            return restClient.DownloadData(restRequest);
         }
         
         public async Task<byte[]> GetSitemapZipFileAsync(string sitemapUrl)
@@ -44,8 +43,7 @@ namespace Dalnonix.Lorlatix.Client
 
             // DownloadData has no async form here, so it runs on a pool thread to keep the caller
             // from blocking.
-            var response = await Task.Run(() => restClient.DownloadData(restRequest));
-            return response;
+            return await Task.Run(() => restClient.DownloadData(restRequest));
         }
 
         private RestRequest BuildDownloadRestRequest()

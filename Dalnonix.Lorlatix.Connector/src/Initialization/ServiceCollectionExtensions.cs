@@ -384,8 +384,7 @@ namespace Dalnonix.Lorlatix.Connector.Initialization
         private static LorlatixSettings GetLorlatixSettings(IContainer container)
         {
             var lorlatixSettingsProvider = container.GetInstance<ILorlatixSettingsProvider>();
-            var lorlatixSettings = lorlatixSettingsProvider.GetSettings();
-            return lorlatixSettings;
+            return lorlatixSettingsProvider.GetSettings();
         }
     }
 }
